@@ -13,7 +13,7 @@ namespace CheckPageChanged
     class Program
     {
         static SHA512 sha512o = SHA512.Create();
-        static Encoding strEncoder = Encoding.GetEncoding("windows-1250");
+        static Encoding strEncoder = CodePagesEncodingProvider.Instance.GetEncoding("windows-1250");
         static bool downloadFinished;
         static String lastString;
         static Exception lastException;
@@ -71,7 +71,7 @@ namespace CheckPageChanged
                     {
                         Console.ForegroundColor = ConsoleColor.Yellow;
                         Console.WriteLine("Page changed!!!!");
-                        Process.Start(Properties.Settings.Default.url2test);
+                        Process.Start(new ProcessStartInfo(Properties.Settings.Default.url2test) { UseShellExecute = true });
                         Console.WriteLine();
                         Console.ForegroundColor = ConsoleColor.Gray;
                         Console.WriteLine("Please press enter to continue...");
